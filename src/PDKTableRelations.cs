@@ -40,7 +40,7 @@ namespace Utilities.PDK
         public static readonly string[] strArrReleaseSystemsColumnNames = new[] { "ReleaseID", "BIOSID", "BrandAbbrev", "BrandID", "BrandName", "ModelName" };
         public static readonly string[] strArrReservedNodePrimaryKeyColumnNames = new string[0];
         public static readonly string[] strArrReservedNodeColumnNames = new[] { "ReleaseID", "SystemGenID" };
-        public static readonly string[] strArrReleaseServicePackPrimaryKeyColumnNames = new string[0];
+        public static readonly string[] strArrReleaseServicePackPrimaryKeyColumnNames = new[] { "ReleaseID", "OSCode", "SPCode" };
         public static readonly string[] strArrReleaseServicePackColumnNames = new[] { "ReleaseID", "OSCode", "SPCode" };
         private static Dictionary<string, string[]> s_PrimaryKeyLookupTable;
 
@@ -360,7 +360,7 @@ namespace Utilities.PDK
         public static DataTable CreateBundleDataTable()
         {
             DataTable bundleTable = new DataTable();
-            bundleTable.TableName = PDKBundles.BundleTableName;
+            bundleTable.TableName = BundlesTableName;
             bundleTable.Columns.Add("BundleID");
             bundleTable.Columns.Add("BundleVersion");
             bundleTable.Columns.Add("Display");
