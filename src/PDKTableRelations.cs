@@ -1043,9 +1043,9 @@ namespace Utilities.PDK
                 {
                     //need to set the release ID to the other reference ID
                     drFov["ReleaseID"] = strNewReferenceReleaseID;
+                    //Import new row to target table
+                    dtReleaseOsesTarget.ImportRow(drFov);
                 }
-                //Import new row to target table
-                PDKTableRelations.ImportRelatedRows(tmpNewDataTable, "ReleaseID", strNewReferenceReleaseID, ref dtReleaseOsesTarget);
                 {
                     // The languages and service pack tables must exist in the source whenever the
                     // OS table does, because they are read without a Contains check.
@@ -1070,9 +1070,9 @@ namespace Utilities.PDK
                     {
                         //need to set the release ID to the other reference ID
                         drFov["ReleaseID"] = strNewReferenceReleaseID;
+                        //Import new row to target table
+                        dtReleaseOSLanguagesTarget.ImportRow(drFov);
                     }
-                    //Import new row to target table
-                    PDKTableRelations.ImportRelatedRows(tmpNewDataTable, "ReleaseID", strNewReferenceReleaseID, ref dtReleaseOSLanguagesTarget);
 
                     {
                         DataTable dtReleaseServicePacksSource = dsDataSource.Tables[PDKTableRelations.ReleaseServicePacksTableName];
@@ -1094,9 +1094,9 @@ namespace Utilities.PDK
                         {
                             //need to set the release ID to the other reference ID
                             drFov["ReleaseID"] = strNewReferenceReleaseID;
+                            //Import new row to target table
+                            dtReleaseServicePacksTarget.ImportRow(drFov);
                         }
-                        //Import new row to target table
-                        PDKTableRelations.ImportRelatedRows(tmpNewDataTable, "ReleaseID", strNewReferenceReleaseID, ref dtReleaseServicePacksTarget);
                     }
                 }
             }

@@ -156,13 +156,17 @@ namespace Utilities.Tests
             AddOSRows(source, "R1", "W11");
             DataSet target = new DataSet();
 
+            DataSet sameIDTarget = new DataSet();
+
             PDKTableRelations.CloneOSReference("R9", target, "R1", source, "W11");
+            PDKTableRelations.CloneOSReference("R1", sameIDTarget, "R1", source, "W11");
 
             foreach (string name in new[] { "ReleaseOSes", "ReleaseOSLanguages", "ReleaseServicePacks" })
             {
                 DataRow row = Assert.Single(target.Tables[name].Rows.Cast<DataRow>());
                 Assert.Equal("R9", row["ReleaseID"]);
                 Assert.Equal("W11", row["OSCode"]);
+                Assert.Equal("W11", Assert.Single(sameIDTarget.Tables[name].Rows.Cast<DataRow>())["OSCode"]);
                 Assert.Equal(2, source.Tables[name].Select("ReleaseID='R1'").Length);
             }
         }
