@@ -376,11 +376,11 @@ namespace Utilities.PDK
 
         public static DataTable CreateBundleContentsTable()
         {
-            DataTable bundleTable = new DataTable();
-            bundleTable.TableName = BundleContentsTableName;
-            bundleTable.Columns.Add("BundleID");
-            bundleTable.Columns.Add("FileName");
-            return bundleTable;
+            DataTable bundleContentsTable = new DataTable();
+            bundleContentsTable.TableName = BundleContentsTableName;
+            bundleContentsTable.Columns.Add("BundleID");
+            bundleContentsTable.Columns.Add("FileName");
+            return bundleContentsTable;
         }
 
         /// <summary>
@@ -538,17 +538,17 @@ namespace Utilities.PDK
                                                    ref DataSet dsData)
             {
 
-            DataTable ds = new DataTable();
-            ds.TableName = PDKTableRelations.CatalogInfoTableName;
-            ds.Columns.Add("FileName");
-            ds.Columns.Add("FullPath");
-            ds.Columns.Add("ReleaseID");
-            ds.Columns.Add("BaseLocation");
-            ds.Columns.Add("DateTime");
-            ds.Columns.Add("DirtyFlag");
-            ds.Columns.Add("name");
-            ds.Columns.Add("Description");
-            DataRow ndr = ds.NewRow();
+            DataTable dtCatalogInfo = new DataTable();
+            dtCatalogInfo.TableName = PDKTableRelations.CatalogInfoTableName;
+            dtCatalogInfo.Columns.Add("FileName");
+            dtCatalogInfo.Columns.Add("FullPath");
+            dtCatalogInfo.Columns.Add("ReleaseID");
+            dtCatalogInfo.Columns.Add("BaseLocation");
+            dtCatalogInfo.Columns.Add("DateTime");
+            dtCatalogInfo.Columns.Add("DirtyFlag");
+            dtCatalogInfo.Columns.Add("name");
+            dtCatalogInfo.Columns.Add("Description");
+            DataRow ndr = dtCatalogInfo.NewRow();
             if (!string.IsNullOrEmpty(strFullFilePath))
             {
                 ndr["FileName"] = Path.GetFileName(strFullFilePath);
@@ -562,8 +562,8 @@ namespace Utilities.PDK
             ndr["DirtyFlag"] = 0;
             ndr["name"] = strCatalogName;
             ndr["Description"] = strDescription;
-            ds.Rows.Add(ndr);
-            dsData.Tables.Add(ds);
+            dtCatalogInfo.Rows.Add(ndr);
+            dsData.Tables.Add(dtCatalogInfo);
 
             DataSet sourceDataSet = dsData;
             // A new column that has a DefaultValue fills that value into existing rows, so every
@@ -586,11 +586,11 @@ namespace Utilities.PDK
         {
             TableOperations.AddTableToDataSet(ref dsData, strTableName);
             DataTable dataTable = dsData.Tables[strTableName];
-            foreach (string str in strArrColumns)
+            foreach (string strColumnName in strArrColumns)
             {
-                if (!dataTable.Columns.Contains(str))
+                if (!dataTable.Columns.Contains(strColumnName))
                 {
-                    dataTable.Columns.Add(str);
+                    dataTable.Columns.Add(strColumnName);
                 }
             }
             return dsData;
@@ -718,9 +718,9 @@ namespace Utilities.PDK
             // with the same key is deleted. Deleted rows stay in Rows until AcceptChanges, so the
             // indices used in the loop stay valid while rows are marked.
             Dictionary<string, DataRow> dictUniqueRows = new Dictionary<string, DataRow>();
-            int intRowCount = dtTable.Rows.Count - 1;
+            int intLastRowIndex = dtTable.Rows.Count - 1;
 
-            for (int i = intRowCount; i >= 0; --i)
+            for (int i = intLastRowIndex; i >= 0; --i)
             {
                 DataRow drCurrent = dtTable.Rows[i];
                 string key = BuildDictionaryKeyFromPrimaryKeys(primaryKeyColumnNames, drCurrent);
@@ -756,9 +756,9 @@ namespace Utilities.PDK
                     dataColumnArray = new DataColumn[primaryKeyColumnNames.Length];
                     for (int i = 0; i < primaryKeyColumnNames.Length; ++i)
                     {
-                        string str1 = primaryKeyColumnNames[i];
+                        string strColumnName = primaryKeyColumnNames[i];
                         System.Data.DataColumn myDataColumn = null;
-                        int intFoundColumnIndex = dataTable.Columns.IndexOf(str1);
+                        int intFoundColumnIndex = dataTable.Columns.IndexOf(strColumnName);
                         if (intFoundColumnIndex >= 0)
                         {
                             myDataColumn = dataTable.Columns[intFoundColumnIndex];
@@ -769,7 +769,7 @@ namespace Utilities.PDK
                             //Set its Data Type
                             myDataColumn.DataType = System.Type.GetType("System.String");
                             //Set Its Name
-                            myDataColumn.ColumnName = str1;
+                            myDataColumn.ColumnName = strColumnName;
                             //Add that column to the table
                             dataTable.Columns.Add(myDataColumn);
                         }
@@ -1039,12 +1039,12 @@ namespace Utilities.PDK
                 PDKTableRelations.ImportRelatedRows(dtReleaseOsesSource, "ReleaseID", strCopyReferenceReleaseID, ref tmpNewDataTable);
 
                 DataRow[] foundRow = tmpNewDataTable.Select("ReleaseID='" + EscapeFilterValue(strCopyReferenceReleaseID) + "' AND OSCode='" + EscapeFilterValue(strOSCode) + "'");
-                foreach (DataRow drFov in foundRow)
+                foreach (DataRow drFound in foundRow)
                 {
                     //need to set the release ID to the other reference ID
-                    drFov["ReleaseID"] = strNewReferenceReleaseID;
+                    drFound["ReleaseID"] = strNewReferenceReleaseID;
                     //Import new row to target table
-                    dtReleaseOsesTarget.ImportRow(drFov);
+                    dtReleaseOsesTarget.ImportRow(drFound);
                 }
                 {
                     // The languages and service pack tables must exist in the source whenever the
@@ -1066,12 +1066,12 @@ namespace Utilities.PDK
                     tmpNewDataTable = dtReleaseOSLanguagesTarget.Clone();
                     PDKTableRelations.ImportRelatedRows(dtReleaseOSLanguagesSource, "ReleaseID", strCopyReferenceReleaseID, ref tmpNewDataTable);
                     foundRow = tmpNewDataTable.Select("ReleaseID='" + EscapeFilterValue(strCopyReferenceReleaseID) + "' AND OSCode='" + EscapeFilterValue(strOSCode) + "'");
-                    foreach (DataRow drFov in foundRow)
+                    foreach (DataRow drFound in foundRow)
                     {
                         //need to set the release ID to the other reference ID
-                        drFov["ReleaseID"] = strNewReferenceReleaseID;
+                        drFound["ReleaseID"] = strNewReferenceReleaseID;
                         //Import new row to target table
-                        dtReleaseOSLanguagesTarget.ImportRow(drFov);
+                        dtReleaseOSLanguagesTarget.ImportRow(drFound);
                     }
 
                     {
@@ -1090,12 +1090,12 @@ namespace Utilities.PDK
                         tmpNewDataTable = dtReleaseServicePacksTarget.Clone();
                         PDKTableRelations.ImportRelatedRows(dtReleaseServicePacksSource, "ReleaseID", strCopyReferenceReleaseID, ref tmpNewDataTable);
                         foundRow = tmpNewDataTable.Select("ReleaseID='" + EscapeFilterValue(strCopyReferenceReleaseID) + "' AND OSCode='" + EscapeFilterValue(strOSCode) + "'");
-                        foreach (DataRow drFov in foundRow)
+                        foreach (DataRow drFound in foundRow)
                         {
                             //need to set the release ID to the other reference ID
-                            drFov["ReleaseID"] = strNewReferenceReleaseID;
+                            drFound["ReleaseID"] = strNewReferenceReleaseID;
                             //Import new row to target table
-                            dtReleaseServicePacksTarget.ImportRow(drFov);
+                            dtReleaseServicePacksTarget.ImportRow(drFound);
                         }
                     }
                 }
