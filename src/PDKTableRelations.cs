@@ -565,16 +565,15 @@ namespace Utilities.PDK
             dtCatalogInfo.Rows.Add(ndr);
             dsData.Tables.Add(dtCatalogInfo);
 
-            DataSet sourceDataSet = dsData;
             // A new column that has a DefaultValue fills that value into existing rows, so every
             // file row gets the computed base path. The column is added only once, and only if the
             // file info table exists.
-            if (sourceDataSet.Tables.Contains(PDKTableRelations.FileInfoTableName)
-                && !sourceDataSet.Tables[PDKTableRelations.FileInfoTableName].Columns.Contains("BaseLocation"))
+            if (dsData.Tables.Contains(PDKTableRelations.FileInfoTableName)
+                && !dsData.Tables[PDKTableRelations.FileInfoTableName].Columns.Contains("BaseLocation"))
             {
                 DataColumn dcBaseLocation = new DataColumn("BaseLocation", typeof(string));
-                dcBaseLocation.DefaultValue = PDKUtilities.CalculateRepositoryFilesBasePath(sourceDataSet);
-                sourceDataSet.Tables[PDKTableRelations.FileInfoTableName].Columns.Add(dcBaseLocation);
+                dcBaseLocation.DefaultValue = PDKUtilities.CalculateRepositoryFilesBasePath(dsData);
+                dsData.Tables[PDKTableRelations.FileInfoTableName].Columns.Add(dcBaseLocation);
             }
         }
 
@@ -644,8 +643,7 @@ namespace Utilities.PDK
             {
                 // Bundle contents are unique by the pair of bundle and file, so one file can
                 // belong to several bundles.
-                string[] strArr = new string[] { "BundleID", "FileName" };
-                strArrPrimaryKeyColumnNames = strArr;
+                strArrPrimaryKeyColumnNames = new string[] { "BundleID", "FileName" };
                 PDKTableRelations.AddPrimaryKeysToTable(ref dsData, strArrPrimaryKeyColumnNames, dataTable.TableName);
             }
         }
